@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace POIScourgeLite
+{
+    public struct LitePOIStats
+    {
+        public int TotalVolumes;
+        public int ActiveVolumes;
+        public int AliveZombies;
+    }
+}
