@@ -61,7 +61,7 @@ public static class Program
             poi.prefab.DifficultyTier = Int(p, "tier");
             foreach (var v in p.Elements("sleepervolume"))
             {
-                poi.prefab.SleeperVolumes.Add(new SleeperVolume { BoxMin = Vec(v, "x1", "y1", "z1"), BoxMax = Vec(v, "x2", "y2", "z2"), spawnCountMax = Int(v, "count"), isQuestExclude = (bool?)v.Attribute("questexclude") ?? false });
+                poi.prefab.SleeperVolumes.Add(new SleeperVolume { BoxMin = Vec(v, "x1", "y1", "z1"), BoxMax = Vec(v, "x2", "y2", "z2"), spawnCountMax = Int(v, "count"), isQuestExclude = (bool?)v.Attribute("questexclude") ?? false, wasCleared = (bool?)v.Attribute("cleared") ?? false });
             }
             decorator.POIs.Add(poi);
         }

@@ -206,6 +206,8 @@ public class SleeperVolume
     public Vector3i BoxMin, BoxMax;
     private bool isSpawned;
 
+    public void Reset() => isSpawned = wasCleared = false;
+
     // The player has walked in: its sleepers spawn, once
     public void Spawn(World _world, EntityPlayer _player)
     {
@@ -385,6 +387,12 @@ public class ObjectiveRallyPoint
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void RallyPointActivate()
     {
+        // The quest starts: its POI's sleeper volumes are reset
         OwnerQuest.RallyMarkerActivated = true;
+        Vector3 pos = default, size = default;
+        OwnerQuest.GetPositionData(ref pos, Quest.PositionDataTypes.BoundsPosition);
+        OwnerQuest.GetPositionData(ref size, Quest.PositionDataTypes.BoundsSize);
+        var poi = GameManager.Instance.World.ChunkCache.ChunkProvider.Decorator.GetPrefabAtPosition(pos + size * 0.5f);
+        poi?.sleeperVolumes.ForEach(v => v.Reset());
     }
 }

@@ -392,7 +392,7 @@ namespace POIScourgeLite
         {
             foreach (var buff in player.Buffs.CVars)
             {
-                if (buff.Key.StartsWith("scourge_") && !buff.Key.Contains("signal")) 
+                if (buff.Key.StartsWith("scourge_") && buff.Value > 0 && !buff.Key.Contains("signal")) 
                 {
                      try {
                          string[] parts = buff.Key.Split('_'); 
