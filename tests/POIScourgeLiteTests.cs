@@ -72,6 +72,7 @@ namespace Tests
                 + "scourge_marker_2 (110.0, 40.0, 110.0) \"T2\" #00FF00 ui_game_symbol_check\n2 markers", s[1]);
             Assert.StartsWith("cvars Carol\nscourge_-185_65 = 13\nscourge_110_110 = 22\nscourge_signal_poi_cleared = 1\nscourge_signal_tier = 2\nscourge_signal_x = 110\n", s[2]);
             Assert.Equal("cvars Bob\nscourge_-185_65 = 13\nscourge_110_110 = 22", s[3]);
+            Assert.Equal("markers\n0 markers", Run(world, "markers\n", "<ShowMapMarkers>false</ShowMapMarkers>")[1]);
         }
 
         [Fact]

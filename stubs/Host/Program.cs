@@ -172,6 +172,8 @@ public static class Program
                 for (float t = 0f; t < float.Parse(words[1]); t += Step)
                 {
                     Time.time += Step;
+                    var update = new ModEvents.SGameUpdateData();
+                    ModEvents.GameUpdate.Invoke(ref update);
                     local.OnUpdateEntity();
                     if (mapOpen) mapWindows.ForEach(w => w.Update(Step));
                 }

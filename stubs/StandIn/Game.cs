@@ -33,6 +33,10 @@ public static class ModEvents
         public int EntityId;
     }
 
+    public struct SGameUpdateData
+    {
+    }
+
     public delegate void Handler<T>(ref T _data);
 
     public class ModEvent<T>
@@ -48,6 +52,7 @@ public static class ModEvents
     }
 
     public static readonly ModEvent<SPlayerSpawnedInWorldData> PlayerSpawnedInWorld = new ModEvent<SPlayerSpawnedInWorldData>();
+    public static readonly ModEvent<SGameUpdateData> GameUpdate = new ModEvent<SGameUpdateData>();
 }
 
 public class SingletonMonoBehaviour<T> : MonoBehaviour where T : new()

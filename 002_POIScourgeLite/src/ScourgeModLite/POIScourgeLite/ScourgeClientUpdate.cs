@@ -52,14 +52,6 @@ namespace POIScourgeLite
                 }
             }
 
-            // [3] SERVER-SIDE: AUTO-SYNC
-            if (SingletonMonoBehaviour<ConnectionManager>.Instance.IsServer && Time.time > syncCooldown)
-            {
-                syncCooldown = Time.time + 3.0f;
-                foreach (var p in GameManager.Instance.World.Players.list)
-                    ScourgeLiteHandler.ServerCheckPlayerSync(p);
-            }
-
             if (Time.time < cooldown) return;
             cooldown = Time.time + 3.0f;
 
@@ -69,6 +61,17 @@ namespace POIScourgeLite
             var decorator = GameManager.Instance.World.ChunkCache.ChunkProvider.GetDynamicPrefabDecorator();
             var poi = decorator?.GetPrefabAtPosition(__instance.position, true);
             if (poi != null) ScourgeLiteHandler.CheckPOIStatus(__instance, poi);
+        }
+
+        // [3] SERVER-SIDE: AUTO-SYNC (on the game's update, so it runs without a living local player too)
+        public static void ServerAutoSync(ref ModEvents.SGameUpdateData _data)
+        {
+            if (GameManager.Instance.World != null && SingletonMonoBehaviour<ConnectionManager>.Instance.IsServer && Time.time > syncCooldown)
+            {
+                syncCooldown = Time.time + 3.0f;
+                foreach (var p in GameManager.Instance.World.Players.list)
+                    ScourgeLiteHandler.ServerCheckPlayerSync(p);
+            }
         }
     }
 }

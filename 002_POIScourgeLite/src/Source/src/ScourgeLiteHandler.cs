@@ -390,6 +390,7 @@ namespace POIScourgeLite
 
         public static void RestoreMarkers(EntityPlayer player)
         {
+            if (!ScourgeLiteConfig.Settings.ShowMapMarkers) return;
             foreach (var buff in player.Buffs.CVars)
             {
                 if (buff.Key.StartsWith("scourge_") && buff.Value > 0 && !buff.Key.Contains("signal")) 

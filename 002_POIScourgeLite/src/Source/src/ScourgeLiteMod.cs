@@ -13,6 +13,7 @@ namespace POIScourgeLite
             
             // Register persistence
             ModEvents.PlayerSpawnedInWorld.RegisterHandler(ScourgeLiteHandler.OnPlayerSpawned);
+            ModEvents.GameUpdate.RegisterHandler(ScourgeClientUpdate.ServerAutoSync);
         }
     }
 }
