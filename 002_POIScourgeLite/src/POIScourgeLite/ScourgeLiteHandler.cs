@@ -164,11 +164,11 @@ namespace POIScourgeLite
 
             // Find local stats not in master
             List<string> newFindings = new List<string>();
-            foreach (var buff in player.Buffs.CVars)
+            foreach (var cvar in player.Buffs.CVars)
             {
-                if (buff.Key.StartsWith("scourge_") && buff.Value > 0 && !buff.Key.Contains("signal"))
+                if (cvar.Key.StartsWith("scourge_") && cvar.Value > 0 && !cvar.Key.Contains("signal"))
                 {
-                    if (!MasterClearDictionary.ContainsKey(buff.Key)) newFindings.Add(buff.Key);
+                    if (!MasterClearDictionary.ContainsKey(cvar.Key)) newFindings.Add(cvar.Key);
                 }
             }
 
@@ -391,14 +391,14 @@ namespace POIScourgeLite
         public static void RestoreMarkers(EntityPlayer player)
         {
             if (!ScourgeLiteConfig.Settings.ShowMapMarkers) return;
-            foreach (var buff in player.Buffs.CVars)
+            foreach (var cvar in player.Buffs.CVars)
             {
-                if (buff.Key.StartsWith("scourge_") && buff.Value > 0 && !buff.Key.Contains("signal")) 
+                if (cvar.Key.StartsWith("scourge_") && cvar.Value > 0 && !cvar.Key.Contains("signal")) 
                 {
                      try {
-                         string[] parts = buff.Key.Split('_'); 
+                         string[] parts = cvar.Key.Split('_'); 
                          if (parts.Length < 3) continue;
-                         int t = (int)buff.Value;
+                         int t = (int)cvar.Value;
                          if (t >= 20) t -= 20;
                          else if (t >= 10) t -= 10;
                          if (t < 0 || t > 6) continue;
